@@ -71,8 +71,14 @@ namespace GenericPrincipalApp
 			// but if more fields need to be returned, this method can easily
 			// be changed to return a dataset
 			_conn.Open();
-			cmd.ExecuteNonQuery();
-			_conn.Close();
+			try
+			{
+				cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				_conn.Close();
+			}
 
 			// The return value of this method should be based on the
 			// datatype of the Output parameter (ie. if int, then check
@@ -111,8 +117,14 @@ namespace GenericPrincipalApp
 			
 			// Open the database connection & fill the DataTable
 			_conn.Open();
-			da.Fill(dt);
-			_conn.Close();
+			try
+			{
+				da.Fill(dt);
+			}
+			finally
+			{
+				_conn.Close();
+			}
 
 			// Construct the rolesXml string from the persist flag
 			// and the user's roles

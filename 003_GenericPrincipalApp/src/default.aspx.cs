@@ -61,7 +61,8 @@ namespace GenericPrincipalApp
 						// set, so none of the text built so far is shown.
 						return;
 					}
-					sb.Append("TicketValueDecrypted:<pre>" + Server.HtmlEncode(tick.UserData) + "</pre><br>");
+					if (tick != null)
+						sb.Append("TicketValueDecrypted:<pre>" + Server.HtmlEncode(tick.UserData) + "</pre><br>");
 				}
 				sb.Append("<br>");
 			}

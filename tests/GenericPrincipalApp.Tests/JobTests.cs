@@ -75,6 +75,9 @@ namespace GenericPrincipalApp.Tests
 			Browser browser = new Browser();
 			browser.Cookies.Add(new Cookie("AuthCookie", "AAAA" + ticket.Substring(4), "/", "127.0.0.1"));
 			Assert.StartsWith("/WebForm1.aspx", browser.Send("default.aspx").Location);
+			// Sent after a good ticket, the damaged cookie is still listed on the status page.
+			browser.Cookies.Add(new Cookie("AuthCookie", ticket, "/default.aspx", "127.0.0.1"));
+			Assert.Contains("Authenticated Identity is: alice<br>", browser.Send("default.aspx").Text);
 		}
 	}
 }
