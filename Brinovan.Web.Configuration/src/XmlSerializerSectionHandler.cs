@@ -12,14 +12,14 @@ namespace Brinovan.Web.Configuration
 		public object Create(object parent, object configContext, XmlNode section)
         {
 			XPathNavigator nav;
-			string weatherConfigType;
+			string sectionTypeName;
 			Type xmlSerializerType;
 			
 			nav = section.CreateNavigator();
 			// string(@type) yields an empty string when the attribute is absent, so Type.GetType
 			// then returns null and the serializer constructor fails.
-			weatherConfigType = (string)nav.Evaluate("string(@type)");
-			xmlSerializerType = Type.GetType(weatherConfigType);
+			sectionTypeName = (string)nav.Evaluate("string(@type)");
+			xmlSerializerType = Type.GetType(sectionTypeName);
 
 			XmlSerializer ser = new XmlSerializer(xmlSerializerType);
 			// The whole section element is deserialized, so its element name must match the root

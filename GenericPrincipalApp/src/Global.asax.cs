@@ -34,8 +34,8 @@ namespace GenericPrincipalApp
         /// </summary>
         protected void Application_AuthenticateRequest(Object sender, EventArgs e)
         {
-            var authenticationHeader = FormsAuthentication.FormsCookieName;
-            HttpCookie authenticationCookie = this.Context.Request.Cookies[authenticationHeader];
+            var authenticationCookieName = FormsAuthentication.FormsCookieName;
+            HttpCookie authenticationCookie = this.Context.Request.Cookies[authenticationCookieName];
             if (authenticationCookie == null)
                 return;
 
@@ -78,8 +78,8 @@ namespace GenericPrincipalApp
             this.Context.Response.Cookies.Set(authenticationCookie);
 
             // FormsIdentity keeps the ticket, so Identity.Name is the user name stored at logon.
-            var genericIdentity = new FormsIdentity(cookieTicket);
-            var genericPrincipal = new GenericPrincipal(genericIdentity, roles);
+            var formsIdentity = new FormsIdentity(cookieTicket);
+            var genericPrincipal = new GenericPrincipal(formsIdentity, roles);
             this.Context.User = genericPrincipal;
         }
 
