@@ -39,7 +39,6 @@ namespace GenericPrincipalApp
             if (authenticationCookie == null)
                 return;
 
-            var expires = authenticationCookie.Expires;
             FormsAuthenticationTicket cookieTicket = null;
             try
             {
