@@ -5,9 +5,9 @@ namespace GenericPrincipalApp.Tests
 	using Xunit;
 
 	/// <summary>
-	/// Each job of the site, through HTTP against the started site.
+	/// What a user does on the site, through HTTP against the started site.
 	/// </summary>
-	public class JobTests : IClassFixture<Site>
+	public class SiteTests : IClassFixture<Site>
 	{
 		[Fact]
 		public void AnonymousRequestIsSentToSignOn()
